@@ -1,0 +1,8 @@
+namespace ConnectionNetworkAnalyzer.NetworkAnalyzer
+{
+	public enum InconsistencyTypeEnum
+	{
+		Missing,
+		OutOfDate
+	}
+}
