@@ -22,8 +22,8 @@ INSERT INTO vw_localnetwork SELECT objectid, displayname, locationobjectid, last
 INSERT INTO vw_vnmaplocationhttps SELECT 'loc-hq', 7 WHERE :'server' = 'cuc-hq';
 
 -- The directory: what each server holds of each object, and at which version (NULL: the server does not hold it).
--- For each kind, loc-hq's second object is missing on cuc-branch, its third is out of date there, loc-br's second
--- is orphaned on cuc-hq and loc-br's third is missing on cuc-hq. VPIM locations have no version.
+-- For each kind, one object of loc-hq is missing on cuc-branch and one is out of date there; one of loc-br is
+-- orphaned on cuc-hq and one is missing there. VPIM locations have no version.
 CREATE TEMP TABLE directory (kind varchar(16), objectid varchar(64), name varchar(64), extension varchar(32), home varchar(64), on_hq int, on_branch int);
 INSERT INTO directory VALUES
 	('user', 'u-adams', 'Alice Adams', '1001', 'loc-hq', 1, 1),
