@@ -1031,14 +1031,14 @@ namespace ConnectionNetworkAnalyzer
 
 				// The same version comparison as for users. It reports the local copy when the
 				// ObjectVersion values differ.
-				var oOutOfDateUsers = from oIntersectContact in oIntersectContacts
+				var oOutOfDateContacts = from oIntersectContact in oIntersectContacts
 					let oLocal = oLocalContacts.Find(o=>o.ObjectId == oIntersectContact.ObjectId)
 					let oRemote = oRemoteContacts.Find(o=>o.ObjectId == oIntersectContact.ObjectId)
 					where !(oLocal.ObjectVersion == oRemote.ObjectVersion) select oLocal;
 
-				foreach (var oUser in oOutOfDateUsers)
+				foreach (var oContact in oOutOfDateContacts)
 				{
-					NodeDirectoryErrors.Add(new NetworkNodeInconsistency(this,pOtherNode,Cisco.Utility.UnityObjectType.SystemContact,InconsistencyTypeEnum.OutOfDate,"Remote system contact does not match version number in local DB:" + oUser));
+					NodeDirectoryErrors.Add(new NetworkNodeInconsistency(this,pOtherNode,Cisco.Utility.UnityObjectType.SystemContact,InconsistencyTypeEnum.OutOfDate,"Remote system contact does not match version number in local DB:" + oContact));
 				}
 				Cisco.Utility.Logger.Log("    Finished");
 			}
@@ -1268,11 +1268,11 @@ namespace ConnectionNetworkAnalyzer
 				Cisco.Utility.Logger.Log("    Checking object version ID:");
 				//Now check for search spaces on both lists, but with different versions
 				List<SearchSpace> oLocalSearchSpaces = SearchSpaces.ToList();
-				List<SearchSpace> oRemoteSearchSpace = pOtherNode.SearchSpaces.ToList();
+				List<SearchSpace> oRemoteSearchSpaces = pOtherNode.SearchSpaces.ToList();
 
 				var oOutOfDateSpaces = from oIntersectSearchSpace in oIntersectSearchSpaces
 					let oLocal = oLocalSearchSpaces.Find(o=>o.ObjectId == oIntersectSearchSpace.ObjectId)
-					let oRemote = oRemoteSearchSpace.Find(o=>o.ObjectId == oIntersectSearchSpace.ObjectId)
+					let oRemote = oRemoteSearchSpaces.Find(o=>o.ObjectId == oIntersectSearchSpace.ObjectId)
 					where !(oLocal.ObjectVersion == oRemote.ObjectVersion) select oLocal;
 
 				foreach (var oSearchSpace in oOutOfDateSpaces)
