@@ -963,9 +963,9 @@ namespace ConnectionNetworkAnalyzer
 				// Each intersecting user is looked up linearly in both lists, so the cost grows
 				// with the product of the two sizes. The local copy is the one reported.
 				var oOutOfDateUsers = from oIntersectUser in oIntersectUsers 
-					select new {oIntersectUser, oLocalUser = oLocalUsers.Find(o=>o.ObjectId == oIntersectUser.ObjectId)} into t2
-					select new {t2, oRemoteUser = oRemoteUsers.Find(o=>o.ObjectId == t2.oIntersectUser.ObjectId)} into t3
-					where !(t3.t2.oLocalUser.ObjectVersion == t3.oRemoteUser.ObjectVersion) select t3.t2.oLocalUser;
+					let oLocalUser = oLocalUsers.Find(o=>o.ObjectId == oIntersectUser.ObjectId)
+					let oRemoteUser = oRemoteUsers.Find(o=>o.ObjectId == oIntersectUser.ObjectId)
+					where !(oLocalUser.ObjectVersion == oRemoteUser.ObjectVersion) select oLocalUser;
 
 				foreach(var oUser in oOutOfDateUsers){NodeDirectoryErrors.Add(new NetworkNodeInconsistency(this,pOtherNode,Cisco.Utility.UnityObjectType.Subscriber,InconsistencyTypeEnum.OutOfDate,"Remote subscriber does not match version number in local DB:"+oUser));}
 				Cisco.Utility.Logger.Log("    Finished");
