@@ -1,16 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Data.Common;
-using System.Net.Sockets;
-using System.Reflection.Emit;
-using System.Runtime.CompilerServices;
-using System.Security;
-using System.Timers;
-using System.Windows.Forms;
-using System.Web;
-using System.Web.Script.Serialization;
-
-using Cisco.Unity.Connection;
 
 namespace ConnectionNetworkAnalyzer
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net.Sockets;
-using System.Security;
-using System.Timers;
 using System.Windows.Forms;
 
 using Cisco.Unity.Connection;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using System.Net.NetworkInformation;
-using System.Runtime.Remoting.Messaging;
 using System.Threading;
 using Cisco.Unity.Connection;
 using ConnectionNetworkAnalyzer.NetworkAnalyzer;
