@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using ConnectionNetworkAnalyzer.NetworkAnalyzer;
 
 namespace ConnectionNetworkAnalyzer
 {
@@ -91,10 +92,10 @@ namespace ConnectionNetworkAnalyzer
 			_homeNode.BuildObjectLists();
 			foreach (var oRemote in _homeNode.RemoteNetworkNodes)
 			{
-				var oNode = new NetworkNode(oRemote.LocationObjectId, oRemote.HostAddress, oRemote.HostAddress, "", _homeNode.LoginName, _homeNode.Password);
-				if (!oNode.ConnectionServer.LoginDatabaseBlocking(oNode.LoginName, oNode.Password, oNode.ServerName))
+				var oNode = LoginRemoteNode(_homeNode, oRemote);
+				if (oNode == null)
 				{
-					oReport.AppendLine("  Unable to log into " + oNode + ", not compared");
+					oReport.AppendLine("  Unable to log into " + oRemote.HostAddress + ", not compared");
 					continue;
 				}
 				oNode.BuildObjectLists();
@@ -110,6 +111,15 @@ namespace ConnectionNetworkAnalyzer
 			}
 			ShowStatus(oReport.ToString());
 			Cursor = Cursors.Default;
+		}
+
+		/// <summary>
+		/// The node of a remote location, logged into with the home node's login; null when the login is refused.
+		/// </summary>
+		internal static NetworkNode LoginRemoteNode(NetworkNode pHomeNode, RemoteNetworkNode pRemote)
+		{
+			var oNode = new NetworkNode(pRemote.LocationObjectId, pRemote.HostAddress, pRemote.HostAddress, "", pHomeNode.LoginName, pHomeNode.Password);
+			return oNode.ConnectionServer.LoginDatabaseBlocking(oNode.LoginName, oNode.Password, oNode.ServerName) ? oNode : null;
 		}
 
 		private void ShowStatus(string pReport)

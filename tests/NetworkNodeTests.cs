@@ -67,9 +67,8 @@ namespace ConnectionNetworkAnalyzer.Tests
 		private static NetworkNode[] BuildHqAndBranch()
 		{
 			var oHome = new NetworkNode(LogIn("cuc-hq"));
-			var oRemote = oHome.RemoteNetworkNodes.Single();
-			var oBranch = new NetworkNode(oRemote.LocationObjectId, oRemote.HostAddress, oRemote.HostAddress, "", oHome.LoginName, oHome.Password);
-			Assert.True(oBranch.ConnectionServer.LoginDatabaseBlocking(oBranch.LoginName, oBranch.Password, oBranch.ServerName));
+			var oBranch = FormMain.LoginRemoteNode(oHome, oHome.RemoteNetworkNodes.Single());
+			Assert.NotNull(oBranch);
 			oHome.BuildObjectLists();
 			oBranch.BuildObjectLists();
 			return new[] { oHome, oBranch };
